@@ -53,7 +53,7 @@ namespace ShutdownBuddy
             lblStatus.Text = "認証中...";
             lblStatus.ForeColor = Color.Black;
 
-            string apiUrl = "https://script.google.com/macros/s/YOUR_SCRIPT_DEPLOYMENT_ID/exec"; // GASのAPI URl
+            string apiUrl = System.Configuration.ConfigurationManager.AppSettings["ClientValuesUrl"]; // GASのAPI URl
 
             try
             {

@@ -670,13 +670,13 @@ Copyright © 2024 Your Company
         }
 
         /// <summary>
-        /// Downloads JSON from a fixed web endpoint and reads installed.client_id and
+        /// Downloads JSON from the endpoint set in App.config and reads installed.client_id and
         /// installed.client_secret. A missing key throws NullReferenceException and an HTTP error
         /// status throws from GetStringAsync; InitializeOAuthAsync catches both.
         /// </summary>
         private async Task<ClientSecrets> GetClientSecretsAsync()
         {
-            string apiUrl = "https://script.google.com/macros/s/YOUR_SCRIPT_DEPLOYMENT_ID/exec"; // ここにAPIのURLを入力
+            string apiUrl = System.Configuration.ConfigurationManager.AppSettings["ClientValuesUrl"]; // App.configでAPIのURLを設定
 
             using (HttpClient client = new HttpClient())
             {
@@ -726,7 +726,8 @@ Copyright © 2024 Your Company
                 var gmailService = new GmailService(new BaseClientService.Initializer()
                 {
                     HttpClientInitializer = credential,
-                    ApplicationName = SettingsHelper.ApplicationName
+                    ApplicationName = SettingsHelper.ApplicationName,
+                    BaseUri = System.Configuration.ConfigurationManager.AppSettings["GmailBaseUri"]
                 });
 
                 // Raw holds the whole message: header lines separated by CRLF, a blank line, then
