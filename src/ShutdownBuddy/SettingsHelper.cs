@@ -36,6 +36,11 @@ namespace ShutdownBuddy
             get { return Path.Combine(SettingsFolder, "settings.json"); }
         }
 
+        private static FileDataStore TokenStore
+        {
+            get { return new FileDataStore(SettingsFolder, true); }
+        }
+
         private static Settings Load()
         {
             return File.Exists(SettingsFile) ? JsonConvert.DeserializeObject<Settings>(File.ReadAllText(SettingsFile)) : new Settings();
@@ -104,12 +109,12 @@ namespace ShutdownBuddy
         public static Task<UserCredential> GetUserCredentialAsync(ClientSecrets clientSecrets)
         {
             return GoogleWebAuthorizationBroker.AuthorizeAsync(clientSecrets, new[] { GmailService.Scope.GmailSend },
-                "user", CancellationToken.None, new FileDataStore(SettingsFolder, true));
+                "user", CancellationToken.None, TokenStore);
         }
 
         public static void ClearCredentials()
         {
-            new FileDataStore(SettingsFolder, true).DeleteAsync<TokenResponse>("user").Wait();
+            TokenStore.DeleteAsync<TokenResponse>("user").Wait();
             SetNotificationEmail(null);
         }
     }
