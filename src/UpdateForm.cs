@@ -5,6 +5,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 
 public class UpdateForm : Form
@@ -15,7 +16,7 @@ public class UpdateForm : Form
     public UpdateForm()
     {
         InitializeComponent();
-        this.Icon = new Icon("icon-b.ico");
+        this.Icon = new Icon(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icon-b.ico"));
     }
 
     private void linkLabelUpdate_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Google.Apis.Auth.OAuth2;
 using System.Drawing;
+using System.IO;
 using Google.Apis.Util.Store;
 
 namespace ShutdownBuddy
@@ -34,7 +35,7 @@ namespace ShutdownBuddy
         public EmailSettingsForm()
         {
             InitializeComponent();
-            this.Icon = new Icon("icon-b.ico");
+            this.Icon = new Icon(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icon-b.ico"));
         }
 
         /// <summary>

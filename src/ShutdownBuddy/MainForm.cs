@@ -120,12 +120,12 @@ namespace ShutdownBuddy
             // InitializeCustomComponents then configures.
             InitializeComponent();
             InitializeCustomComponents(); // カスタムUIコンポーネントの初期化
-            // If the process is not elevated, this launches an elevated copy and asks the current
-            // one to exit; if elevation is refused, construction continues unelevated.
+            // If the process is not elevated, this launches an elevated copy and ends the current
+            // one; if elevation is refused, construction continues unelevated.
             EnsureRunningAsAdministrator(); // 管理者権限の確認
 
             // トレイアイコンを設定
-            this.Icon = new Icon("icon-b.ico");
+            this.Icon = new Icon(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icon-b.ico"));
 
             // チェックボックスの状態変更を防止
 
@@ -165,7 +165,7 @@ namespace ShutdownBuddy
                 try
                 {
                     Process.Start(startInfo);
-                    Application.Exit();
+                    Environment.Exit(0);
                 }
                 catch (Exception ex)
                 {
@@ -188,7 +188,7 @@ namespace ShutdownBuddy
             notifyIcon.Visible = true;
             
             // トレイアイコンを初期化時にアイコンで表示
-            this.Icon = new Icon("icon-b.ico");
+            this.Icon = new Icon(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icon-b.ico"));
             // The tray menu is built here in code; the designer's contextMenuStrip is never
             // assigned to the icon.
             notifyIcon.ContextMenuStrip = new ContextMenuStrip();
@@ -424,6 +424,7 @@ Copyright © 2024 Your Company
                 return;
             }
 
+            watcher?.Dispose();
             watcher = new FileSystemWatcher
             {
                 Path = downloadPath,
@@ -517,8 +518,9 @@ Copyright © 2024 Your Company
         }
 
         /// <summary>
-        /// Covers files written directly under their final name; only non-temporary files that pass
-        /// IsDownloadComplete go on to completion handling.
+        /// Covers a finished file that was still locked at its rename; only a non-temporary file
+        /// whose temporary name was counted at its start and that passes IsDownloadComplete goes on
+        /// to completion handling, so other files saved into the folder lower no counter.
         /// </summary>
         private async void OnFileChanged(object sender, FileSystemEventArgs e)
         {
@@ -526,7 +528,12 @@ Copyright © 2024 Your Company
             {
                 return;
             }
-            if (IsDownloadComplete(e.FullPath))
+            bool started;
+            lock (processedFiles)
+            {
+                started = processedFiles.Any(tempPath => string.Equals(Path.ChangeExtension(tempPath, null), e.FullPath, StringComparison.OrdinalIgnoreCase));
+            }
+            if (started && IsDownloadComplete(e.FullPath))
             {
                 await HandleDownloadCompletionAsync(e.FullPath);
             }
@@ -566,13 +573,14 @@ Copyright © 2024 Your Company
                     int currentDownloads = Interlocked.Decrement(ref activeDownloads);
                     logger.Info($"ダウンロード完了。現在のダウンロード中ファイル数: {currentDownloads}");
 
-                    // A completion with no matching start, such as a file written directly, can
-                    // take the counter to -1. The field is reset to 0, but this call's local value
+                    // A completion with no matching start, such as a file renamed by the user, can
+                    // take the counter to -1. This call's decrement is undone, which puts the field
+                    // back to 0 without losing a concurrent increment, but this call's local value
                     // is still -1, so no batch runs for it.
                     if (currentDownloads < 0)
                     {
                         logger.Warn("activeDownloads が負の値になりました。0にリセットします。");
-                        activeDownloads = 0;
+                        Interlocked.Increment(ref activeDownloads);
                     }
 
                     // Example: two temporary files are created, giving a counter of 2. The first
@@ -599,7 +607,12 @@ Copyright © 2024 Your Company
                                 // the list is passed because the list is cleared after this block.
                                 if (!isEmailSent && downloadedFiles.Count > 0)
                                 {
-                                    await SendEmailNotificationAsync(credential, new List<string>(downloadedFiles));
+                                    List<string> fileNames;
+                                    lock (downloadedFiles)
+                                    {
+                                        fileNames = new List<string>(downloadedFiles);
+                                    }
+                                    await SendEmailNotificationAsync(credential, fileNames);
                                     // Set even when sending failed, since
                                     // SendEmailNotificationAsync reports its errors itself and
                                     // does not throw.
@@ -621,7 +634,10 @@ Copyright © 2024 Your Company
                         }
                         // Starts a fresh batch whether or not a mail or shutdown happened, so
                         // names from this batch never reappear in the next mail.
-                        downloadedFiles.Clear();
+                        lock (downloadedFiles)
+                        {
+                            downloadedFiles.Clear();
+                        }
                         isEmailSent = false;
                     }
                 }
@@ -734,7 +750,7 @@ Copyright © 2024 Your Company
                 // the body, all encoded as base64url.
                 var emailMessage = new Google.Apis.Gmail.v1.Data.Message
                 {
-                    Raw = Base64UrlEncode($"To: {emailTo}\r\nSubject: {subject}\r\n\r\n{body}")
+                    Raw = Base64UrlEncode($"To: {emailTo}\r\nSubject: {subject}\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=UTF-8\r\n\r\n{body}")
                 };
 
                 // "me" names the account the credential belongs to.
@@ -805,10 +821,12 @@ Copyright © 2024 Your Company
         }
 
         /// <summary>
-        /// Creates a new 60-second Windows Forms timer each time monitoring is started.
+        /// Creates a new 60-second Windows Forms timer each time monitoring is started, disposing the
+        /// previous one.
         /// </summary>
         private void StartTimeoutForShutdown()
         {
+            downloadTimeoutTimer?.Dispose();
             downloadTimeoutTimer = new System.Windows.Forms.Timer();
             downloadTimeoutTimer.Interval = 60000; // 60秒
             downloadTimeoutTimer.Tick += DownloadTimeoutTimer_Tick;
@@ -817,11 +835,16 @@ Copyright © 2024 Your Company
         }
 
         /// <summary>
-        /// Stop followed by Start restarts the interval from now, so the next tick comes a full 60
-        /// seconds after the latest download start.
+        /// Runs on the UI thread, which owns the timer. Stop followed by Start restarts the interval
+        /// from now, so the next tick comes a full 60 seconds after the latest download start.
         /// </summary>
         private void ResetDownloadTimeoutTimer()
         {
+            if (InvokeRequired)
+            {
+                Invoke(new Action(ResetDownloadTimeoutTimer));
+                return;
+            }
             if (downloadTimeoutTimer != null)
             {
                 downloadTimeoutTimer.Stop();
@@ -851,18 +874,21 @@ Copyright © 2024 Your Company
             try
             {
                 // Checks the folder on disk as well as the counter, so a download that began
-                // before monitoring started still keeps monitoring alive.
-                bool anyTempFiles =
+                // before monitoring started still keeps monitoring alive; a folder that is unset or
+                // missing holds none, so monitoring ends.
+                bool anyTempFiles = Directory.Exists(SettingsHelper.GetDownloadFolderPath()) && (
                         Directory.GetFiles(SettingsHelper.GetDownloadFolderPath(), "*.tmp").Any() ||
                         Directory.GetFiles(SettingsHelper.GetDownloadFolderPath(), "*.crdownload").Any() ||
                         Directory.GetFiles(SettingsHelper.GetDownloadFolderPath(), "*.part").Any() ||
-                        Directory.GetFiles(SettingsHelper.GetDownloadFolderPath(), "*.download").Any();
+                        Directory.GetFiles(SettingsHelper.GetDownloadFolderPath(), "*.download").Any());
 
                 if (activeDownloads == 0 && !anyTempFiles)
                 {
                     // Runs shutdown /a and resets the UI and batch state, whether or not a
                     // shutdown is pending.
                     CancelShutdown();
+                    isShutdownEnabled = false;
+                    StopFileWatcher();
                     downloadTimeoutTimer.Stop();
                     if (downloadTimeoutTimer != null)
                     {
@@ -971,7 +997,10 @@ Copyright © 2024 Your Company
                 ResetShutdownUI();
                 isEmailSent = false;
                 isShutdownScheduled = false;
-                downloadedFiles.Clear();
+                lock (downloadedFiles)
+                {
+                    downloadedFiles.Clear();
+                }
             }
         }
 

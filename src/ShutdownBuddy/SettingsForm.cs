@@ -5,6 +5,7 @@
  */
 using System;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 
 namespace ShutdownBuddy
@@ -28,7 +29,7 @@ namespace ShutdownBuddy
         public SettingsForm()
         {
             InitializeComponent();
-            this.Icon = new Icon("icon-b.ico");
+            this.Icon = new Icon(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icon-b.ico"));
 
             chkAutoShutdown.Checked = SettingsHelper.IsAutoShutdownEnabled();
             txtDownloadFolder.Text = SettingsHelper.GetDownloadFolderPath();

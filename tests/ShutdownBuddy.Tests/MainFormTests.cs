@@ -56,6 +56,7 @@ namespace ShutdownBuddy.Tests
                 MainForm main = Arm();
                 File.WriteAllText(Path.Combine(DownloadFolder, "b.zip.crdownload"), "data");
                 Download("a.zip");
+                File.WriteAllText(Path.Combine(DownloadFolder, "notes.txt"), "saved by another program");
                 Assert.False(PumpUntil(() => CountdownShown(main), 2));
                 Download("b.zip");
 
@@ -130,6 +131,10 @@ namespace ShutdownBuddy.Tests
                 Assert.Equal("ダウンロードが開始されなかったため、シャットダウンがキャンセルされました。", main.TrayIcon.BalloonTipText);
                 Assert.True(PumpUntil(() => ShutdownCalls().Count == 1));
                 Assert.Equal("/a", ShutdownCalls()[0]);
+
+                Download("a.zip");
+                Assert.False(PumpUntil(() => CountdownShown(main), 2));
+                Assert.Equal(new[] { "/a" }, ShutdownCalls());
             });
         }
 

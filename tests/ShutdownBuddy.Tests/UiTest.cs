@@ -37,6 +37,7 @@ namespace ShutdownBuddy.Tests
             ConfigFolder = Path.Combine(root, "config", SettingsHelper.ApplicationName);
             DownloadFolder = Directory.CreateDirectory(Path.Combine(root, "downloads")).FullName;
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
+            Environment.CurrentDirectory = root; // as when started from autostart, not in the program's folder
         }
 
         /// <summary>
