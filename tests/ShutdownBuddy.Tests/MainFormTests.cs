@@ -92,6 +92,7 @@ namespace ShutdownBuddy.Tests
                 Download("b.zip");
 
                 Assert.True(PumpUntil(() => !CountdownShown(main)));
+                Assert.True(PumpUntil(() => ShutdownCalls().Count == 2));
                 Assert.Equal(new[] { "/s /t 30", "/a" }, ShutdownCalls());
             });
         }
