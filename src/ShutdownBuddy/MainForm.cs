@@ -66,7 +66,7 @@ namespace ShutdownBuddy
         private Button btnCancelShutdown;
         private NotifyIcon notifyIcon;
         private ContextMenuStrip contextMenuStrip;
-        private ToolStripMenuItem ToolStripMenuItem;
+        private ToolStripMenuItem contextSettingsMenuItem;
         private MenuStrip menuStrip1;
         private ToolStripMenuItem helpMenuItem;
         private ToolStripMenuItem settingsMenuItem;
@@ -1179,7 +1179,7 @@ Copyright © 2024 Your Company
             this.btnCancelShutdown = new System.Windows.Forms.Button();
             this.notifyIcon = new System.Windows.Forms.NotifyIcon(this.components);
             this.contextMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
-            this.ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.contextSettingsMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.menuStrip1 = new System.Windows.Forms.MenuStrip();
             this.helpMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.guideMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -1243,15 +1243,15 @@ Copyright © 2024 Your Company
             // 
             this.contextMenuStrip.ImageScalingSize = new System.Drawing.Size(20, 20);
             this.contextMenuStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.ToolStripMenuItem});
+            this.contextSettingsMenuItem});
             this.contextMenuStrip.Name = "contextMenuStrip";
             this.contextMenuStrip.Size = new System.Drawing.Size(109, 28);
             // 
-            // ToolStripMenuItem
+            // contextSettingsMenuItem
             // 
-            this.ToolStripMenuItem.Name = "ToolStripMenuItem";
-            this.ToolStripMenuItem.Size = new System.Drawing.Size(108, 24);
-            this.ToolStripMenuItem.Text = "設定";
+            this.contextSettingsMenuItem.Name = "contextSettingsMenuItem";
+            this.contextSettingsMenuItem.Size = new System.Drawing.Size(108, 24);
+            this.contextSettingsMenuItem.Text = "設定";
             // 
             // menuStrip1
             // 
