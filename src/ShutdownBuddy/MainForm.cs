@@ -196,11 +196,11 @@ namespace ShutdownBuddy
             ToolStripMenuItem settingsToolStripMenuItem = new ToolStripMenuItem("設定");
             // This handler subscribes to SettingsChanged, so settings saved from the tray menu
             // refresh the checkbox and OAuth state.
-            settingsToolStripMenuItem.Click += SettingsMenuItem_Click;
+            settingsToolStripMenuItem.Click += TraySettingsMenuItem_Click;
             notifyIcon.ContextMenuStrip.Items.Add(settingsToolStripMenuItem);
-            ToolStripMenuItem ExitToolStripMenuItem = new ToolStripMenuItem("終了");
-            ExitToolStripMenuItem.Click += ExitMenuItem_Click;
-            notifyIcon.ContextMenuStrip.Items.Add(ExitToolStripMenuItem);
+            ToolStripMenuItem exitToolStripMenuItem = new ToolStripMenuItem("終了");
+            exitToolStripMenuItem.Click += ExitMenuItem_Click;
+            notifyIcon.ContextMenuStrip.Items.Add(exitToolStripMenuItem);
 
             this.WindowState = FormWindowState.Normal;
             this.ShowInTaskbar = true;
@@ -379,7 +379,7 @@ Copyright © 2024 Your Company
             MessageBox.Show("最新バージョンを確認するには以下のリンクをクリックしてください。\nhttps://app-guide.example/tools/shutdownbuddy-guide/#update", "アップデート確認", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
-        private void SettingsMenuItem_Click(object sender, EventArgs e)
+        private void TraySettingsMenuItem_Click(object sender, EventArgs e)
         {
             SettingsForm settingsForm = new SettingsForm();
             settingsForm.SettingsChanged += SettingsForm_SettingsChanged;
