@@ -748,7 +748,7 @@ Copyright © 2024 Your Company
 
                 // Raw holds the whole message: header lines separated by CRLF, a blank line, then
                 // the body, all encoded as base64url.
-                var emailMessage = new Google.Apis.Gmail.v1.Data.Message
+                var emailMessage = new Message
                 {
                     Raw = Base64UrlEncode($"To: {emailTo}\r\nSubject: {subject}\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=UTF-8\r\n\r\n{body}")
                 };
